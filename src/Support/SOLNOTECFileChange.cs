@@ -1,0 +1,10 @@
+namespace SOLNOTEC.Support
+{
+    public enum SOLNOTECFileChange
+    {
+        Created,
+        Changed,
+        Deleted,
+        Renamed
+    }
+}
