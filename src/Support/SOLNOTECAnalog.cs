@@ -142,8 +142,6 @@ namespace SOLNOTEC.Support
                         AutoReset = true
                     };
 
-                    // Notifications from these ticks are counted but not drained here; they go out
-                    // on the next drainPendingNotifications call.
                     timer.Elapsed += (_, __) =>
                     {
                         lock (sync)
@@ -164,6 +162,8 @@ namespace SOLNOTEC.Support
                             if (uShortValue == target)
                                 increment();
                         }
+
+                        drainPendingNotifications();
                     };
 
                     timer.Start();
@@ -240,14 +240,13 @@ namespace SOLNOTEC.Support
                     {
                         lock (sync)
                         {
-                            // The generation check is done under the lock, but ramp is called
-                            // outside it, so a Stop that lands in between can still let one ramp
-                            // start.
+                            // ramp starts under the same lock as the generation check, so a Stop
+                            // that lands first keeps it from starting.
                             if (timerGeneration != session)
                                 return;
-                        }
 
-                        ramp(up);
+                            ramp(up);
+                        }
                     };
 
                     timer.Start();
