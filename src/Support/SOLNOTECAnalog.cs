@@ -106,11 +106,12 @@ namespace SOLNOTEC.Support
         /// <summary>
         /// Steps toward target so that the whole move takes about 2 s, with ticks no faster than
         /// 150 ms. Example: 0 to 100 gives tick 20 ms, which becomes 150 ms with Round(7.5)+1 = 9
-        /// steps per tick.
+        /// steps per tick. A target outside Min..Max is clamped to it, as the steps stop there.
         /// </summary>
         public void Ramp(ushort target)
         {
             bool reached = false;
+            target = Math.Min(Math.Max(target, Min), Max);
 
             lock (sync)
             {
