@@ -294,7 +294,7 @@ namespace SOLNOTEC.SDK.Wildcard.UDPSend
                 return true;
 
             // The new client is fully built before the fields change, so handleSend sees either
-            // the old client or the new one. The replaced client is not disposed here.
+            // the old client or the new one; the replaced client is disposed after the swap.
             var next = new SOLNOTECUdp(host, (int)port, false, false, true, true)
             {
                 onConsole = isTesting ? toConsole : null,
@@ -308,7 +308,9 @@ namespace SOLNOTEC.SDK.Wildcard.UDPSend
             hostIsAddress = IPAddress.TryParse(host, out _);
 
             hostKey = key;
+            var replaced = udpClient;
             udpClient = next;
+            replaced?.Dispose();
 
             return true;
         }
