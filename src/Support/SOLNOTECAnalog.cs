@@ -41,7 +41,6 @@ namespace SOLNOTEC.Support
         {
             Min = 0;
             Max = 100;
-            // Note that ramp(up) is not among the members shown.
             incrementTimer = 100; // msec = 10 ticks/second
             startTimer = 250; // msec = 4 ticks/second press time to start
         }
