@@ -88,13 +88,12 @@ namespace SOLNOTEC.Support
         }
 
         /// <summary>
-        /// Cancels any running raise, lower or ramp. The name increment refers to bumping the
-        /// generation counter.
+        /// Cancels any running raise, lower or ramp.
         /// </summary>
         public void Stop()
         {
             lock (sync)
-                increment();
+                cancel();
         }
 
         public void Dispose()
@@ -114,7 +113,7 @@ namespace SOLNOTEC.Support
 
             lock (sync)
             {
-                increment();
+                cancel();
 
                 ushort s = uShortValue;
 
@@ -160,7 +159,7 @@ namespace SOLNOTEC.Support
                             }
 
                             if (uShortValue == target)
-                                increment();
+                                cancel();
                         }
 
                         drainPendingNotifications();
@@ -225,7 +224,7 @@ namespace SOLNOTEC.Support
         {
             lock (sync)
             {
-                increment();
+                cancel();
 
                 if (incrementAtUShort(up))
                 {
@@ -276,7 +275,7 @@ namespace SOLNOTEC.Support
             updateCount++;
         }
 
-        private void increment()
+        private void cancel()
         {
             timerGeneration++;
 

@@ -29,7 +29,7 @@ namespace SOLNOTEC.Support
                         return;
 
                     if (!incrementAtUShort(up))
-                        increment();
+                        cancel();
                 }
 
                 drainPendingNotifications();
