@@ -199,7 +199,7 @@ namespace SOLNOTEC.Support
             if (inHigh == inLow) // avoid divide by zero
                 return outLow;
 
-            return (short)((((float)(value - inLow)) / ((float)(inHigh - inLow))) * (outHigh - outLow) + outLow);
+            return (short)((float)(value - inLow) / (inHigh - inLow) * (outHigh - outLow) + outLow);
         }
 
         public ushort IncrementCrestron(ushort percentage)

@@ -60,7 +60,7 @@ namespace SOLNOTEC.SDK.Wildcard.UDPSend
 
                 // The button list needs Device from the base constructor, so it can only be built
                 // here and not in a field initializer.
-                buttonList = new CPLLCSDKDeviceButtonList(this, (SOLNOTECListButtonsDevice)Device, "Wildcard.UDPSend", 10)
+                buttonList = new CPLLCSDKDeviceButtonList(this, Device, "Wildcard.UDPSend", 10)
                 {
                     onConsole = toConsole,
                     onException = onException,
