@@ -287,7 +287,7 @@ namespace SOLNOTEC.SDK.Wildcard.UDPSend
             long port = nd.getLong("Port");
             string key = $"{host}:{port}";
 
-            if (string.IsNullOrEmpty(host) || port < 1 || port > 65535)
+            if (string.IsNullOrEmpty(host) || port < 1 || port > IPEndPoint.MaxPort)
                 return false;
 
             if (key == hostKey)
